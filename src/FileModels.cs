@@ -67,7 +67,7 @@ namespace SyviBex
 
                 var cleanA = PreprocessForCompare(textA, GetRelativePath(true), useFormattedComparison);
                 var cleanB = PreprocessForCompare(textB, GetRelativePath(false), useFormattedComparison);
-                Status = (cleanA == cleanB) ? FileStatus.Same : FileStatus.Different;
+                Status = (cleanA == cleanB) ? FileStatus.Identical : FileStatus.Different;
             }
             else
                 if (existA)

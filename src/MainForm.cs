@@ -295,8 +295,6 @@ namespace SyviBex
         {
             using (FolderBrowserDialog fbd = new FolderBrowserDialog())
             {
-                fbd.AutoUpgradeEnabled = true;
-
                 TextBox target = isA ? txtPathA : txtPathB;
 
                 // A previous folder that still exists is offered as the start, without its
@@ -598,7 +596,7 @@ namespace SyviBex
                 int totalW = this.ClientSize.Width;
                 // The file list width is 17% of the window, kept between 180 and 240. Example:
                 // 1250 wide gives 212.
-                mainSplit.SplitterDistance = Math.Clamp((int)(totalW * 0.17), 180, 240);
+                mainSplit.SplitterDistance = Math.Min(Math.Max((int)(totalW * 0.17), 180), 240);
                 // Setting the distance can throw while the control has no usable size, and that is
                 // ignored.
                 textSplit.SplitterDistance = textSplit.Width / 2;
@@ -2130,7 +2128,7 @@ namespace SyviBex
             {
                 // The target row is clamped into 0..RowCount-1 because the offset can push it past
                 // either end. Assigning an out-of-range FirstDisplayedScrollingRowIndex throws.
-                targetRow = Math.Clamp(targetRow, 0, dgvTarget.RowCount - 1);
+                targetRow = Math.Min(Math.Max(targetRow, 0), dgvTarget.RowCount - 1);
                 dgvTarget.FirstDisplayedScrollingRowIndex = targetRow;
                 dgvTarget.HorizontalScrollingOffset = Math.Max(0, targetHorizontal);
             }

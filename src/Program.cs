@@ -8,9 +8,8 @@ namespace SyviBex
         [STAThread]
         private static void Main()
         {
-            // Runs the process DPI-unaware and lets the system scale its GDI output instead of the
-            // forms scaling themselves.
-            Application.SetHighDpiMode(HighDpiMode.DpiUnawareGdiScaled);
+            // With no dpiAware manifest the process runs DPI-unaware, and the system scales its
+            // output instead of the forms scaling themselves.
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new MainForm());

@@ -210,7 +210,7 @@ namespace SyviBex
         {
             // Casting to int truncates, so each channel rounds down and stays within 0 to 255 once
             // the weight is clamped.
-            float t = Math.Clamp(backgroundAmount, 0f, 1f);
+            float t = Math.Min(Math.Max(backgroundAmount, 0f), 1f);
             float foregroundAmount = 1f - t;
             return Color.FromArgb(
                 (int)(foreground.A * foregroundAmount + background.A * t),
