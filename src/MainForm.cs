@@ -179,7 +179,7 @@ namespace SyviBex
             tabFiles.TabPages.Add(new TabPage { Controls = { lstEtc } });
             leftPanel.Controls.Add(tabFiles);
             leftPanel.Controls.Add(btnManualCompare);
-            btnManualCompare.BringToFront();
+            tabFiles.BringToFront();
             mainSplit.Panel1.Controls.Add(leftPanel);
 
             Panel rightPanel = new Panel { Dock = DockStyle.Fill };

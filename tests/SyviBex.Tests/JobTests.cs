@@ -37,6 +37,8 @@ namespace SyviBex.Tests
             Assert.Equal("main.pro:Different onlya.pro:OnlyInA onlyb.pro:OnlyInB same.pro:Identical", Statuses(h, "lstPro"));
             Assert.Equal("Data\\p.pts:Different", Statuses(h, "lstPts"));
             Assert.Equal("Data\\c.dat:Identical", Statuses(h, "lstEtc"));
+            // The tab strip sits under the Direct compare button, not beneath it.
+            Assert.True(h.Get<TabControl>("tabFiles").Top >= h.Get<Button>("btnManualCompare").Bottom);
 
             h.SetPaths(null, null);
             Assert.Equal("두 프로젝트를 모두 선택하세요.", Harness.Modal(() => h.Get<Button>("btnCompare").PerformClick()));
