@@ -68,6 +68,9 @@ namespace SyviBex
         private string _rawBodyA = "";
         private string _rawBodyB = "";
 
+        // 💡 프로그램이 텍스트 창을 채우거나 칠하는 동안의 실시간 비교 억제 (HighlightDifferences 끝에서 해제)
+        private bool _isTextUpdating = false;
+
         // 💡 A/B 텍스트 창 사이의 스크롤 위치 보정치
         private System.Drawing.Point _richTextScrollOffset = System.Drawing.Point.Empty;
 
@@ -1505,6 +1508,7 @@ namespace SyviBex
                 BeginUpdate(rtbB);
                 BeginUpdate(rtbLineB);
 
+                _isTextUpdating = true;
                 rtbA.Clear();
                 rtbLineA.Clear();
                 rtbB.Clear();
@@ -1881,6 +1885,7 @@ namespace SyviBex
 
         private void HighlightDifferences()
         {
+            _isTextUpdating = true;
             // WM_SETREDRAW with 0 stops painting while many select-and-colour passes run. This
             // keeps the box from repainting after every selection. Redraw has to be turned back on
             // at the end, or the box stays blank.
@@ -1916,6 +1921,7 @@ namespace SyviBex
             SendMessage(this.rtbB.Handle, WM_SETREDRAW, (IntPtr)1, IntPtr.Zero);
 
             rtbA.Invalidate(); rtbB.Invalidate();
+            _isTextUpdating = false;
         }
 
         private void ApplySyntaxHighlighting(RichTextBox rtb)
@@ -2231,7 +2237,20 @@ namespace SyviBex
             control.Invalidate();
         }
 
-        private void CheckDiffLive() { }
+        private void CheckDiffLive()
+        {
+            // Only the user's own edits in a loaded text pair are re-marked; grid pairs re-mark
+            // after each cell edit, and the program's own fills and colouring are skipped.
+            if (_isTextUpdating || currentFile == null || currentFile.IsFormattedComparison()) return;
+
+            // The marking pass selects text in both boxes, so the user's caret and selection are
+            // put back afterwards and typing goes on where it was.
+            int startA = rtbA.SelectionStart, lengthA = rtbA.SelectionLength;
+            int startB = rtbB.SelectionStart, lengthB = rtbB.SelectionLength;
+            HighlightDifferences();
+            rtbA.Select(startA, lengthA);
+            rtbB.Select(startB, lengthB);
+        }
 
         private void CopyContent(RichTextBox source, RichTextBox target)
         {
@@ -2253,6 +2272,7 @@ namespace SyviBex
             }
             else
             {
+                _isTextUpdating = true;
                 target.Text = source.Text;
                 GenerateLineNumbers(target, target == rtbA ? rtbLineA : rtbLineB);
                 HighlightDifferences();

@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -42,6 +43,21 @@ namespace SyviBex.Tests
 
             h.SetPaths(null, null);
             Assert.Equal("두 프로젝트를 모두 선택하세요.", Harness.Modal(() => h.Get<Button>("btnCompare").PerformClick()));
+        }
+
+        [Fact]
+        public void TypingInATextPane_MarksAgainAndKeepsTheCaret()
+        {
+            using var h = TwoProjects();
+            h.Open("lstPro", "main.pro");
+            var rtbB = h.Get<RichTextBox>("rtbB");
+            rtbB.Select(rtbB.TextLength, 0);
+            rtbB.SelectedText = "\nWait 2";
+
+            int caret = rtbB.TextLength;
+            Assert.Equal(caret, rtbB.SelectionStart);
+            rtbB.Select(caret - 6, 4);
+            Assert.Equal(Color.FromArgb(30, 100, 200).ToArgb(), rtbB.SelectionColor.ToArgb());
         }
     }
 }
