@@ -42,6 +42,8 @@ namespace SyviBex.Tests
         {
             Get<TextBox>("txtPathA").Text = a == null ? "" : Path.Combine(Root, a);
             Get<TextBox>("txtPathB").Text = b == null ? "" : Path.Combine(Root, b);
+            Call("UpdateGroupTitles");
+            Get<Button>("btnManualCompare").Enabled = (bool)Call("HasAtLeastOneProjectLoaded");
         }
 
         public T Get<T>(string name) => (T)Get(Form, name);
@@ -66,8 +68,8 @@ namespace SyviBex.Tests
         }
 
         /// <summary>
-        /// Runs action and closes each modal dialog it opens with the button that answers;
-        /// returns the text of the first message shown, or null when none was shown.
+        /// Runs action and closes each modal dialog it opens: a message box with button, the name
+        /// dialog with OK after typing answer. Returns the first message box's text, or null.
         /// </summary>
         public static string Modal(Action action, string answer = null, DialogResult button = DialogResult.OK)
         {
@@ -78,11 +80,12 @@ namespace SyviBex.Tests
                 foreach (Form open in Application.OpenForms)
                 {
                     if (!open.Modal) continue;
-                    // Mono's message box keeps its text in a field; the name dialog shows a TextBox.
-                    shown ??= open.GetType().GetField("msgbox_text", Any)?.GetValue(open) as string ?? open.Text;
+                    // Mono's message box keeps its text in a field; the name dialog holds a TextBox.
+                    var text = open.GetType().GetField("msgbox_text", Any)?.GetValue(open) as string;
+                    shown ??= text;
                     foreach (Control c in open.Controls)
-                        if (c is TextBox box && answer != null) box.Text = answer;
-                    open.DialogResult = button;
+                        if (c is TextBox box) box.Text = answer;
+                    open.DialogResult = text == null ? DialogResult.OK : button;
                     return;
                 }
             };
