@@ -14,7 +14,7 @@ namespace SyviBex.Tests
     /// </summary>
     internal sealed class Harness : IDisposable
     {
-        private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
         public readonly string Root = Path.Combine(Path.GetTempPath(), "syvibex-" + Guid.NewGuid().ToString("N"));
         public readonly MainForm Form = new MainForm();
@@ -54,8 +54,7 @@ namespace SyviBex.Tests
 
         public static object Call(object target, string name, params object[] args)
         {
-            var type = target as Type ?? target.GetType();
-            try { return type.GetMethod(name, Any).Invoke(target is Type ? null : target, args); }
+            try { return target.GetType().GetMethod(name, Any).Invoke(target, args); }
             catch (TargetInvocationException e) { throw e.InnerException; }
         }
 
@@ -64,7 +63,7 @@ namespace SyviBex.Tests
         {
             var list = Get<ListBox>(listName);
             list.SelectedIndex = list.FindStringExact(name);
-            Call(Form, "LstFiles_DoubleClick", list, EventArgs.Empty);
+            Call("LstFiles_DoubleClick", list, EventArgs.Empty);
         }
 
         /// <summary>
