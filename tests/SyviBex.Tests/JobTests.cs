@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Windows.Forms;
 using Xunit;
 
@@ -87,7 +86,7 @@ namespace SyviBex.Tests
         }
 
         [Fact]
-        public void SingleProject_FillsATheBReadOnly()
+        public void SingleProject_FillsAThenBReadOnly()
         {
             using var h = TwoProjects();
             h.SetPaths("A", null);
