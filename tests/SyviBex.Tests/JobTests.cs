@@ -167,7 +167,7 @@ namespace SyviBex.Tests
         }
 
         [Fact]
-        public void SyncScroll_GridsFollowWithCapturedOffset_TextPanesCannotScrollUnderMono()
+        public void SyncScroll_GridsFollowWithCapturedOffset()
         {
             using var h = TwoProjects();
             string points = Head + string.Concat(Enumerable.Range(1, 80).Select(n => Point(n, "1", "1")));
