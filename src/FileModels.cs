@@ -36,10 +36,8 @@ namespace SyviBex
             bool existA = System.IO.File.Exists(FullPathA);
             bool existB = System.IO.File.Exists(FullPathB);
 
-            // The check uses RelativePathA and RelativePathB directly, not GetRelativePath, so a
-            // pair that sets only RelativePath is never treated as formatted.
-            bool a_is_fmt = existA && MainForm.IsFormattedFile(RelativePathA);
-            bool b_is_fmt = existB && MainForm.IsFormattedFile(RelativePathB);
+            bool a_is_fmt = existA && MainForm.IsFormattedFile(GetRelativePath(true));
+            bool b_is_fmt = existB && MainForm.IsFormattedFile(GetRelativePath(false));
 
             // Formatted comparison applies when A is formatted and B is absent or also formatted,
             // or when only B exists and is formatted; a formatted file against a plain existing

@@ -8,11 +8,11 @@ namespace SyviBex.Tests
     public class RuleTests
     {
         /// <summary>Status of a pair as the compare scan builds it; the name gives the file kind.</summary>
-        private static FileStatus Status(string name, string textA, string textB)
+        private static FileStatus Status(string name, string textA, string textB, bool sideNames = true)
         {
             var pair = new FilePair
             {
-                RelativePath = name, RelativePathA = name, RelativePathB = name,
+                RelativePath = name, RelativePathA = sideNames ? name : "", RelativePathB = sideNames ? name : "",
                 FullPathA = Path.GetTempFileName(),
                 FullPathB = Path.GetTempFileName()
             };
@@ -34,6 +34,7 @@ namespace SyviBex.Tests
             string pointsA = "EndProgramInfo\nP[1]=1,2,3,4,5,6;0;L;Name=\"n\"\n";
             string pointsB = "EndProgramInfo\nP[1] = 1, 2, 3, 4, 5, 6;0;L; Name = \"n\"\n";
             Assert.Equal(FileStatus.Identical, Status("a.pts", pointsA, pointsB));
+            Assert.Equal(FileStatus.Identical, Status("a.pts", pointsA, pointsB, sideNames: false));
             Assert.Equal(FileStatus.Different, Status("a.dat", pointsA, pointsB));
 
             string labelsA = "{\"InputBitLabels\":{\"LabelsArray\":[{\"sLabel\":\"a\",\"x\":1}]}}";
