@@ -1648,8 +1648,10 @@ namespace SyviBex
                     string pNo = match.Groups[1].Value;
                     string contents = match.Groups[2].Value.Trim();
                     // Outer brackets are removed only when the contents both start with '[' and
-                    // end with ']'.
-                    if (contents.StartsWith("[") && contents.EndsWith("]"))
+                    // end with ']'. The row tag then carries a '[' after its prefix, so that
+                    // DataGridViewToPtsBody writes the brackets back.
+                    string bracket = contents.StartsWith("[") && contents.EndsWith("]") ? "[" : "";
+                    if (bracket != "")
                         contents = contents.Substring(1, contents.Length - 2);
 
                     string x = "", y = "", z = "", a = "", b = "", c = "", pName = "", pNote = "";
@@ -1667,12 +1669,14 @@ namespace SyviBex
                             a = coordVals[3]; b = coordVals[4]; c = coordVals[5];
                         }
 
-                        string otherVal1 = partsA.Length > 1 ? partsA[1] : "";
-                        string otherVal2 = partsA.Length > 2 ? partsA[2] : "";
-                        // The second and third ';' fields are not shown as columns. They are kept
-                        // in the row tag so that DataGridViewToPtsBody can write them back
-                        // unchanged.
-                        dataType = "data:new:" + otherVal1 + "|" + otherVal2;
+                        // The ';' fields between the coordinates and Name, for example 0;L;0, are
+                        // not shown as columns. They are kept in the row tag, the first before '|'
+                        // and the rest joined by ';' after it, so that DataGridViewToPtsBody can
+                        // write them back unchanged.
+                        var others = partsA.Skip(1).TakeWhile(field => !Regex.IsMatch(field, @"^\s*(Name|Notes)\s*=", RegexOptions.IgnoreCase)).ToArray();
+                        string otherVal1 = others.Length > 0 ? others[0] : "";
+                        string otherVal2 = string.Join(";", others.Skip(1));
+                        dataType = "data:new:" + bracket + otherVal1 + "|" + otherVal2;
 
                         foreach (string part in partsA)
                         {
@@ -1687,7 +1691,7 @@ namespace SyviBex
                     {
                         // 구버전 단축 양식: ["Name", x, y, z, a, b, c]
                         var values = contents.Split(',').Select(v => v.Trim().Trim('"')).ToArray();
-                        dataType = "data:old:";
+                        dataType = "data:old:" + bracket;
                         // For the short form, seven or more values mean the name comes first and
                         // then X..C, with an optional eighth value as the note. Exactly six values
                         // are coordinates only. Fewer leave the coordinate cells empty.
@@ -1733,24 +1737,30 @@ namespace SyviBex
                 string pNote = row.Cells[8].Value?.ToString() ?? "";
 
                 string dataType = row.Tag?.ToString() ?? "";
-                // The row tag decides the output form. "data:new:a|b" brings back the two fields
+                // A '[' after the 9-character "data:new:" or "data:old:" prefix puts the line back
+                // inside outer brackets.
+                bool bracketed = dataType.Length > 9 && dataType[9] == '[';
+                string open = bracketed ? "[" : "", close = bracketed ? "]" : "";
+                // The row tag decides the output form. "data:new:a|b" brings back the fields
                 // after the coordinates, which the grid does not show. Any other tag writes the
-                // short quoted-name form. Example: tag "data:new:0|L" with X..C 1..6 gives P[3] =
-                // 1, 2, 3, 4, 5, 6;0;L; Name = "n"; Notes = "".
+                // short quoted-name form, with the note last when there is one. Example: tag
+                // "data:new:0|L;0" with X..C 1..6 gives P[3] = 1, 2, 3, 4, 5, 6;0;L;0; Name = "n";
+                // Notes = "".
                 if (dataType.StartsWith("data:new:"))
                 {
-                    // 9 is the length of "data:new:". Only the first '|' splits, so a '|' inside
-                    // the second field stays in other2.
-                    string rest = dataType.Substring(9);
+                    // 9 is the length of "data:new:", and 10 skips the '[' as well. Only the first
+                    // '|' splits, so a '|' inside the later fields stays in other2.
+                    string rest = dataType.Substring(bracketed ? 10 : 9);
                     int pipeIdx = rest.IndexOf('|');
                     string other1 = pipeIdx >= 0 ? rest.Substring(0, pipeIdx) : rest;
                     string other2 = pipeIdx >= 0 ? rest.Substring(pipeIdx + 1) : "";
 
-                    sb.AppendLine($"P[{pNo}] = {x}, {y}, {z}, {a}, {b}, {c};{other1};{other2}; Name = \"{pName}\"; Notes = \"{pNote}\"");
+                    sb.AppendLine($"P[{pNo}] = {open}{x}, {y}, {z}, {a}, {b}, {c};{other1};{other2}; Name = \"{pName}\"; Notes = \"{pNote}\"{close}");
                 }
                 else
                 {
-                    sb.AppendLine($"P[{pNo}] = \"{pName}\", {x}, {y}, {z}, {a}, {b}, {c}");
+                    string note = pNote != "" ? $", \"{pNote}\"" : "";
+                    sb.AppendLine($"P[{pNo}] = {open}\"{pName}\", {x}, {y}, {z}, {a}, {b}, {c}{note}{close}");
                 }
             }
             return sb.ToString();

@@ -36,7 +36,7 @@ namespace SyviBex.Tests
         }
 
         private static string Point(int n, string x, string c) =>
-            $"P[{n}] = {x}, 1, 1, 1, 1, {c};0;L; Name = \"n{n}\"; Notes = \"\"\r\n";
+            $"P[{n}] = [{x}, 1, 1, 1, 1, {c};0;L;0; Name = \"n{n}\"; Notes = \"\"]\r\n";
 
         private static string Labels(string label) =>
             "{\"InputBitLabels\":{\"LabelsArray\":[{\"nIndex\":0,\"sOriginalName\":\"X0\",\"sLabel\":\"" + label + "\",\"sDescription\":\"d\"}]}}";
@@ -138,6 +138,12 @@ namespace SyviBex.Tests
             EditCell(h.Get<DataGridView>("dgvB"), 1, 6, "6");
             Save(h);
             Assert.Equal(Head + Point(1, "1.0000001", "6") + Point(2, "1", "6"), h.Read("B/Data/p.pts"));
+            // The short form keeps its note.
+            h.Write("B/Data/p.pts", Head + "P[1] = [\"n1\", 1, 1, 1, 1, 1, 6, \"note\"]\r\n");
+            h.Open("lstPts", "Data\\p.pts");
+            EditCell(h.Get<DataGridView>("dgvB"), 0, 6, "7");
+            Save(h);
+            Assert.Equal(Head + "P[1] = [\"n1\", 1, 1, 1, 1, 1, 7, \"note\"]\r\n", h.Read("B/Data/p.pts"));
 
             h.Open("lstEtc", "Data\\labels.jsn");
             EditCell(h.Get<DataGridView>("dgvB"), 1, 2, "start");
