@@ -2093,10 +2093,15 @@ namespace SyviBex
 
         private void OnRichTextScroll(bool sourceIsA)
         {
-            if (_isScrollSyncing || !IsScrollSyncEnabled) return;
+            if (_isScrollSyncing) return;
             
             var source = sourceIsA ? rtbA : rtbB;
             var sourceLine = sourceIsA ? rtbLineA : rtbLineB;
+            // The line-number box has no scrollbars, so it only moves when this call copies the
+            // code box's vertical position into it, whether or not the panes are synced. Only Y
+            // is copied, because the line numbers never scroll sideways.
+            SyncLineNumberScroll(source, sourceLine);
+            if (!IsScrollSyncEnabled) return;
             var target = sourceIsA ? rtbB : rtbA;
             var targetLine = sourceIsA ? rtbLineB : rtbLineA;
 
@@ -2106,10 +2111,6 @@ namespace SyviBex
             _isScrollSyncing = true;
             try
             {
-                // The line-number box has no scrollbars, so it only moves when this call copies
-                // the code box's vertical position into it. Only Y is copied, because the line
-                // numbers never scroll sideways.
-                SyncLineNumberScroll(source, sourceLine);
                 var sourcePt = GetRichTextScrollPosition(source);
                 // The stored offset is B minus A. Going A to B adds it and going B to A subtracts
                 // it. Example: with offset Y = 120, A at Y 300 puts B at 420, and B at 420 puts A
