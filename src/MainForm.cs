@@ -36,6 +36,8 @@ namespace SyviBex
         {
             ".pro", ".pts", ".jsn", ".dat"
         };
+        // Grid header and section titles are drawn with one shared font, not a new one per paint.
+        private static readonly Font GridTitleFont = new Font("Malgun Gothic", 9f, FontStyle.Bold);
 
         private static readonly string[] ProKeywords = new[]
         {
@@ -554,10 +556,9 @@ namespace SyviBex
                 // When the logo image cannot be loaded, a text label is drawn in its place.
                 if (imgData is byte[] imgBytes)
                 {
-                    using (var ms = new System.IO.MemoryStream(imgBytes))
-                    {
-                        picBraneza.Image = Image.FromStream(ms);
-                    }
+                    // The stream stays open, because an image read from a stream draws from it for
+                    // as long as the image lives.
+                    picBraneza.Image = Image.FromStream(new System.IO.MemoryStream(imgBytes));
                 }
                 else if (imgData is Image img)
                 {
@@ -714,7 +715,7 @@ namespace SyviBex
                     TextRenderer.DrawText(
                         e.Graphics, 
                         e.FormattedValue.ToString(), 
-                        new Font("Malgun Gothic", 9f, FontStyle.Bold), 
+                        GridTitleFont, 
                         e.CellBounds, 
                         Color.White, 
                         TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
@@ -751,7 +752,7 @@ namespace SyviBex
                 TextRenderer.DrawText(
                     e.Graphics,
                     title,
-                    new Font("Malgun Gothic", 9f, FontStyle.Bold),
+                    GridTitleFont,
                     textBounds,
                     Color.FromArgb(40, 80, 130),
                     TextFormatFlags.Left | TextFormatFlags.VerticalCenter);
@@ -1623,7 +1624,7 @@ namespace SyviBex
                     }
                 }
             }
-            catch { }
+            catch (Exception ex) { MessageBox.Show("Error: " + ex.Message); }
             dgv.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.AllCells);
         }
 
@@ -1727,12 +1728,13 @@ namespace SyviBex
                 string pNo = row.Cells[0].Value?.ToString() ?? "";
                 // Empty coordinate cells are written as 0 so that the point line keeps six
                 // numbers.
-                string x = row.Cells[1].Value?.ToString() ?? "0";
-                string y = row.Cells[2].Value?.ToString() ?? "0";
-                string z = row.Cells[3].Value?.ToString() ?? "0";
-                string a = row.Cells[4].Value?.ToString() ?? "0";
-                string b = row.Cells[5].Value?.ToString() ?? "0";
-                string c = row.Cells[6].Value?.ToString() ?? "0";
+                string Coord(int i) => string.IsNullOrEmpty(row.Cells[i].Value?.ToString()) ? "0" : row.Cells[i].Value.ToString();
+                string x = Coord(1);
+                string y = Coord(2);
+                string z = Coord(3);
+                string a = Coord(4);
+                string b = Coord(5);
+                string c = Coord(6);
                 string pName = row.Cells[7].Value?.ToString() ?? "";
                 string pNote = row.Cells[8].Value?.ToString() ?? "";
 
@@ -2469,7 +2471,7 @@ namespace SyviBex
             else if (_currentLang == "ZH") { okText = "确定"; cancelText = "取消"; }
             else if (_currentLang == "VI") { okText = "OK"; cancelText = "Hủy"; }
 
-            Form prompt_f = new Form()
+            using Form prompt_f = new Form()
             {
                 Width = 350,
                 Height = 180,
