@@ -7,7 +7,7 @@ namespace SyviBex.Tests
     /// <summary>The comparison and formatting rules the jobs rest on.</summary>
     public class RuleTests
     {
-        /// <summary>Status of a pair as the compare scan builds it; the name gives the file kind.</summary>
+        /// <summary>Status of a pair as the compare scan builds it, or with blank side paths; the name gives the file kind.</summary>
         private static FileStatus Status(string name, string textA, string textB, bool sideNames = true)
         {
             var pair = new FilePair
