@@ -1087,15 +1087,15 @@ namespace SyviBex
             // A path picked in the direct-compare window is accepted only if it is still one of
             // the scanned files of the current project on that side. Otherwise the request is
             // refused with the drop message.
-            var current = ResolveCurrentProjectChoice(ProjectSide.A, e.FileA.FullPath);
+            var choiceA = ResolveCurrentProjectChoice(ProjectSide.A, e.FileA.FullPath);
             var choiceB = ResolveCurrentProjectChoice(ProjectSide.B, e.FileB.FullPath);
-            if (current == null || choiceB == null)
+            if (choiceA == null || choiceB == null)
             {
                 ShowInvalidDropMessage();
                 return;
             }
 
-            StartManualComparison(current, choiceB);
+            StartManualComparison(choiceA, choiceB);
         }
 
         private void StartManualComparison(ProjectFileChoice fileA, ProjectFileChoice fileB)
@@ -1661,8 +1661,8 @@ namespace SyviBex
                     // 상세 제어점 양식: [1.000, 1.000, 1.000, 1.000, 1.000, 0.000;0;L;0; Name = "Base"; Notes = ""]
                     if (contents.Contains(';'))
                     {
-                        var partsA = contents.Split(';');
-                        string coords = partsA[0];
+                        var parts = contents.Split(';');
+                        string coords = parts[0];
                         var coordVals = coords.Split(',').Select(v => v.Trim()).ToArray();
                         if (coordVals.Length >= 6)
                         {
@@ -1674,12 +1674,12 @@ namespace SyviBex
                         // not shown as columns. They are kept in the row tag, the first before '|'
                         // and the rest joined by ';' after it, so that DataGridViewToPtsBody can
                         // write them back unchanged.
-                        var others = partsA.Skip(1).TakeWhile(field => !Regex.IsMatch(field, @"^\s*(Name|Notes)\s*=", RegexOptions.IgnoreCase)).ToArray();
+                        var others = parts.Skip(1).TakeWhile(field => !Regex.IsMatch(field, @"^\s*(Name|Notes)\s*=", RegexOptions.IgnoreCase)).ToArray();
                         string otherVal1 = others.Length > 0 ? others[0] : "";
                         string otherVal2 = string.Join(";", others.Skip(1));
                         dataType = "data:new:" + bracket + otherVal1 + "|" + otherVal2;
 
-                        foreach (string part in partsA)
+                        foreach (string part in parts)
                         {
                             string p = part.Trim();
                             var nameMatch = Regex.Match(p, @"Name\s*=\s*""?([^""]*)""?", RegexOptions.IgnoreCase);
@@ -1793,10 +1793,10 @@ namespace SyviBex
                     string desc = row.Cells[3].Value?.ToString() ?? "";
                     
                     // A No cell that is not a number counts as 1 and so gets nIndex 0.
-                    int noCell = int.TryParse(row.Cells[0].Value?.ToString(), out var n) ? n : 1;
+                    int displayIdx = int.TryParse(row.Cells[0].Value?.ToString(), out var n) ? n : 1;
                     var item = new JsonObject
                     {
-                        ["nIndex"] = noCell - 1,
+                        ["nIndex"] = displayIdx - 1,
                         ["sOriginalName"] = origName,
                         ["sLabel"] = label,
                         ["sDescription"] = desc
@@ -2393,10 +2393,10 @@ namespace SyviBex
                 return;
             }
 
-            string prompt1 = _currentLang == "KO" ? "새 프로젝트 이름 입력" : _currentLang == "ZH" ? "输入新项目名称" : _currentLang == "VI" ? "Nhập tên dự án mới" : "Enter new project name";
+            string prompt = _currentLang == "KO" ? "새 프로젝트 이름 입력" : _currentLang == "ZH" ? "输入新项目名称" : _currentLang == "VI" ? "Nhập tên dự án mới" : "Enter new project name";
             string textTitle = _currentLang == "KO" ? "새 프로젝트 이름 입력" : _currentLang == "ZH" ? "输入新项目名称" : _currentLang == "VI" ? "Nhập tên dự án mới" : "Enter new project name";
 
-            string input = ShowInputDialog(textTitle, prompt1);
+            string input = ShowInputDialog(textTitle, prompt);
             if (string.IsNullOrEmpty(input)) return;
 
             // A new name must be 1 to 16 characters long, made of ASCII letters, digits and
@@ -2432,12 +2432,12 @@ namespace SyviBex
                     File.Move(f, Path.Combine(newPath, input + ".prj"));
                 }
 
-                string msg2 = _currentLang == "KO" ? $"'{input}' 프로젝트가 생성되었습니다.\n이 프로젝트로 변경하시겠습니까?" :
+                string question = _currentLang == "KO" ? $"'{input}' 프로젝트가 생성되었습니다.\n이 프로젝트로 변경하시겠습니까?" :
                               _currentLang == "ZH" ? $"项目 '{input}' 已创建。\n是否切换到该项目？" :
                               _currentLang == "VI" ? $"Dự án '{input}' đã được tạo.\nChuyển sang dự án này không?" :
                               $"Project '{input}' created.\nSwitch to this project?";
 
-                if (MessageBox.Show(msg2, "Confirm", MessageBoxButtons.YesNo) == DialogResult.Yes)
+                if (MessageBox.Show(question, "Confirm", MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
                     if (isA) txtPathA.Text = newPath;
                     else txtPathB.Text = newPath;
@@ -2471,7 +2471,7 @@ namespace SyviBex
             else if (_currentLang == "ZH") { okText = "确定"; cancelText = "取消"; }
             else if (_currentLang == "VI") { okText = "OK"; cancelText = "Hủy"; }
 
-            using Form prompt_f = new Form()
+            using Form promptForm = new Form()
             {
                 Width = 350,
                 Height = 180,
@@ -2487,16 +2487,16 @@ namespace SyviBex
             Button confirmation = new Button() { Text = okText, Left = 120, Top = 90, Width = 80, DialogResult = DialogResult.OK };
             Button cancel = new Button() { Text = cancelText, Left = 210, Top = 90, Width = 80, DialogResult = DialogResult.Cancel };
 
-            prompt_f.Controls.Add(textLabel);
-            prompt_f.Controls.Add(textBox);
-            prompt_f.Controls.Add(confirmation);
-            prompt_f.Controls.Add(cancel);
-            prompt_f.AcceptButton = confirmation;
-            prompt_f.CancelButton = cancel;
+            promptForm.Controls.Add(textLabel);
+            promptForm.Controls.Add(textBox);
+            promptForm.Controls.Add(confirmation);
+            promptForm.Controls.Add(cancel);
+            promptForm.AcceptButton = confirmation;
+            promptForm.CancelButton = cancel;
 
             // Cancel or closing the dialog returns null, and the caller treats that like an empty
             // name.
-            return prompt_f.ShowDialog() == DialogResult.OK ? textBox.Text : null;
+            return promptForm.ShowDialog() == DialogResult.OK ? textBox.Text : null;
         }
 
         // ==============================================================
@@ -2585,8 +2585,8 @@ namespace SyviBex
 
                 if (contents.Contains(';'))
                 {
-                    var partsA = contents.Split(';');
-                    string coords = partsA[0];
+                    var parts = contents.Split(';');
+                    string coords = parts[0];
                     var coordVals = coords.Split(',').Select(v => v.Trim()).ToArray();
                     if (coordVals.Length >= 6)
                     {
@@ -2594,7 +2594,7 @@ namespace SyviBex
                         a = coordVals[3]; b = coordVals[4]; c = coordVals[5];
                     }
 
-                    foreach (string part in partsA)
+                    foreach (string part in parts)
                     {
                         string p = part.Trim();
                         var nameMatch = Regex.Match(p, @"Name\s*=\s*""?([^""]*)""?", RegexOptions.IgnoreCase);
