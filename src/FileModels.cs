@@ -67,8 +67,7 @@ namespace SyviBex
                 var cleanB = PreprocessForCompare(textB, GetRelativePath(false), useFormattedComparison);
                 Status = (cleanA == cleanB) ? FileStatus.Identical : FileStatus.Different;
             }
-            else
-                if (existA)
+            else if (existA)
             {
                 Status = FileStatus.OnlyInA;
             }
@@ -169,7 +168,6 @@ namespace SyviBex
 
         private static Item[] DiffInt(string[] DataA, string[] DataB)
         {
-            int Start = 0;
             int StartA = 0, StartB = 0;
             int A, B;
 
@@ -182,12 +180,11 @@ namespace SyviBex
             {
                 i++; j++;
             }
-            Start = i;
             StartA = i;
             StartB = j;
 
             // 2. 하단 공통 부분 스캔
-            while (Lena > Start && Lenb > StartB && DataA[Lena - 1] == DataB[Lenb - 1])
+            while (Lena > StartA && Lenb > StartB && DataA[Lena - 1] == DataB[Lenb - 1])
             {
                 Lena--; Lenb--;
             }

@@ -619,7 +619,7 @@ namespace SyviBex
             layout.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 45F));
             layout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
 
-            RichTextBox rtbLines = new RichTextBox
+            rtbLine = new RichTextBox
             {
                 Dock = DockStyle.Fill,
                 BackColor = Color.FromArgb(240, 240, 240),
@@ -632,7 +632,7 @@ namespace SyviBex
                 ScrollBars = RichTextBoxScrollBars.None // 💡 줄번호 창은 자체 스크롤바 없이 코드창의 스크롤 위치만 따라감
             };
 
-            RichTextBox rtbCodeTextBox = new RichTextBox
+            rtbCode = new RichTextBox
             {
                 Dock = DockStyle.Fill,
                 Font = new Font("Consolas", 10F),
@@ -640,9 +640,6 @@ namespace SyviBex
                 ScrollBars = RichTextBoxScrollBars.Both,
                 BorderStyle = BorderStyle.None
             };
-
-            rtbLine = rtbLines;
-            rtbCode = rtbCodeTextBox;
 
             layout.Controls.Add(rtbLine, 0, 0);
             layout.Controls.Add(rtbCode, 1, 0);
@@ -781,7 +778,7 @@ namespace SyviBex
             Point dragStart = Point.Empty;
             lb.MouseDown += (s, e) =>
             {
-                if (e.Button == MouseButtons.Left && lb.IndexFromPoint(e.Location) != -1)
+                if (e.Button == MouseButtons.Left && lb.IndexFromPoint(e.Location) != ListBox.NoMatches)
                 {
                     lb.SelectedIndex = lb.IndexFromPoint(e.Location);
                     dragStart = e.Location;
@@ -1261,12 +1258,11 @@ namespace SyviBex
                 // is kept on its side, and the user is asked for a matching file.
                 if (!string.Equals(extA, extB, StringComparison.OrdinalIgnoreCase))
                 {
-                    var replacement = droppedChoice;
                     ResetCurrentComparison(closeManualForm: false);
                     if (destinationSide == ProjectSide.A)
-                        _pendingManualFileA = replacement;
+                        _pendingManualFileA = droppedChoice;
                     else
-                        _pendingManualFileB = replacement;
+                        _pendingManualFileB = droppedChoice;
 
                     ShowDirectCompareMessage(
                         "확장자가 달라 기존 반대쪽 선택을 해제했습니다. 같은 확장자의 파일을 놓으세요.",
@@ -1783,8 +1779,7 @@ namespace SyviBex
                     // "sep:InputBitLabels:■ Input Bit" gives "InputBitLabels".
                     currentKey = colon >= 0 ? tag.Substring(4, colon - 4) : tag.Substring(4);
                     currentArray = new JsonArray();
-                    var obj = new JsonObject { ["LabelsArray"] = currentArray };
-                    root[currentKey] = obj;
+                    root[currentKey] = new JsonObject { ["LabelsArray"] = currentArray };
                 }
                 else if (currentArray != null)
                 {
@@ -1794,14 +1789,13 @@ namespace SyviBex
                     
                     // A No cell that is not a number counts as 1 and so gets nIndex 0.
                     int displayIdx = int.TryParse(row.Cells[0].Value?.ToString(), out var n) ? n : 1;
-                    var item = new JsonObject
+                    currentArray.Add(new JsonObject
                     {
                         ["nIndex"] = displayIdx - 1,
                         ["sOriginalName"] = origName,
                         ["sLabel"] = label,
                         ["sDescription"] = desc
-                    };
-                    currentArray.Add(item);
+                    });
                 }
             }
 
