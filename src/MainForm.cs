@@ -2427,9 +2427,9 @@ namespace SyviBex
                 }
 
                 string question = _currentLang == "KO" ? $"'{input}' 프로젝트가 생성되었습니다.\n이 프로젝트로 변경하시겠습니까?" :
-                              _currentLang == "ZH" ? $"项目 '{input}' 已创建。\n是否切换到该项目？" :
-                              _currentLang == "VI" ? $"Dự án '{input}' đã được tạo.\nChuyển sang dự án này không?" :
-                              $"Project '{input}' created.\nSwitch to this project?";
+                                  _currentLang == "ZH" ? $"项目 '{input}' 已创建。\n是否切换到该项目？" :
+                                  _currentLang == "VI" ? $"Dự án '{input}' đã được tạo.\nChuyển sang dự án này không?" :
+                                  $"Project '{input}' created.\nSwitch to this project?";
 
                 if (MessageBox.Show(question, "Confirm", MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
